@@ -56,7 +56,7 @@ namespace com.mivenia.core
             {
                 if (string.IsNullOrEmpty(dbRepresentation)) break;
                 if (dbRepresentation.Length != 26) break;
-                if (dbRepresentation[5] != '-') break;
+                if (dbRepresentation[4] != '-') break;
                 var dbRepresentationSplit = dbRepresentation.Substring(0, 10).Split('-');
                 var datetimeString =
                     dbRepresentationSplit[2] + "/" + dbRepresentationSplit[1] + "/" + dbRepresentationSplit[0] +
@@ -74,10 +74,10 @@ namespace com.mivenia.core
             {
                 if (string.IsNullOrEmpty(dbRepresentationDate)) break;
                 if (dbRepresentationDate.Length != 10) break;
-                if (dbRepresentationDate[3] != '.') break;
+                if (dbRepresentationDate[2] != '.') break;
                 if (string.IsNullOrEmpty(dbRepresentationTime)) return DateTime.TryParse(dbRepresentationDate, out date);
                 if (dbRepresentationTime.Length != 8) break;
-                if (dbRepresentationTime[3] != ':') break;
+                if (dbRepresentationTime[2] != ':') break;
                 return DateTime.TryParse(dbRepresentationDate + " " + dbRepresentationTime.Replace('.', ':'), out date);
             }
             return false;

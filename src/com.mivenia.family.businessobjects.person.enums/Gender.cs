@@ -1,0 +1,9 @@
+namespace com.mivenia.family.businessobjects.person.enums
+{
+    public enum Gender
+    {
+        Unknown,
+        Male,
+        Female
+    }
+}
