@@ -495,7 +495,7 @@ namespace com.mivenia.core
             private set
             {
                 imageId = value;
-                ThumbnailFilename = Path.Combine(cacheFolder, @"thumbnail" + imageId);
+                ThumbnailFilename = Path.Combine(cacheFolder, @"tx" + imageId);
             }
         }
 
