@@ -66,6 +66,16 @@ int db_split(const char *line, char *copy, char **f)
     return n;
 }
 
+int db_user(const Db *db, const char *user, const char *password, char *copy, char **f)
+{
+    for (int i = 0; i < db->n; i++) {
+        int n = db_split(db->line[i], copy, f);
+        if (n >= 3 && strcmp(f[0], "user") == 0 && strcmp(f[1], user) == 0 && (!password || strcmp(f[2], password) == 0))
+            return n;
+    }
+    return 0;
+}
+
 const char *pic_value(char **f, int n, const char *key)
 {
     size_t k = strlen(key);

@@ -15,6 +15,8 @@ void db_free(Db *db);
 void db_add(Db *db, const char *line);
 void db_remove(Db *db, int i);
 int db_split(const char *line, char *copy, char **f); /* the fields of a line, into copy */
+/* the fields of the user record of the name (and password, unless NULL), into copy; 0 if there is none */
+int db_user(const Db *db, const char *user, const char *password, char *copy, char **f);
 /* the value of "key=value" among the fields of a picture record, or "" */
 const char *pic_value(char **f, int n, const char *key);
 /* whether a list with the given separator holds the item */

@@ -296,15 +296,13 @@ int WebConnectToDB(const char *user, const char *password)
     strcat(dbPath, "/picdb.db");
     if (db_load(&db, dbPath) != 0)
         return 1;
-    for (int i = 0; i < db.n; i++)
-        if (db_split(db.line[i], copy, f) >= 3 && strcmp(f[0], "user") == 0 &&
-            strcmp(f[1], S(user)) == 0 && strcmp(f[2], S(password)) == 0) {
-            snprintf(currentUser, sizeof currentUser, "%s", f[1]);
-            connected = 1;
-            return 0;
-        }
-    db_free(&db);
-    return 1;
+    if (!db_user(&db, S(user), S(password), copy, f)) {
+        db_free(&db);
+        return 1;
+    }
+    snprintf(currentUser, sizeof currentUser, "%s", f[1]);
+    connected = 1;
+    return 0;
 }
 
 int VBgetPicdbVersion(char **version)
@@ -322,10 +320,7 @@ int rollbackChanges(void) { return !connected || db_load(&db, dbPath); }
 int hasCurrentUserRight(const char *right)
 {
     char copy[LINELEN], *f[MAXFIELDS];
-    for (int i = 0; connected && i < db.n; i++)
-        if (db_split(db.line[i], copy, f) >= 4 && strcmp(f[0], "user") == 0 && strcmp(f[1], currentUser) == 0)
-            return !list_has(f[3], ',', S(right));
-    return 1;
+    return !connected || db_user(&db, currentUser, NULL, copy, f) < 4 || !list_has(f[3], ',', S(right));
 }
 
 void ignoreMaxListLen(int ignore) { ignoreMax = ignore; }

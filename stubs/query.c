@@ -83,7 +83,6 @@ int main(int argc, char **argv)
     char copy[LINELEN], *f[MAXFIELDS], query[LINELEN], path[4096];
     const char *user = argument(argc, argv, "/USER:"), *password = argument(argc, argv, "/PASSWORD:");
     const char *home = getenv("HOME");
-    int allowed = 0;
     FILE *marks, *report;
 
     if (!user || !password || !argument(argc, argv, "/QUERY:")) {
@@ -94,10 +93,7 @@ int main(int argc, char **argv)
         fprintf(stderr, "no picdb.db in the current directory\n");
         return 1;
     }
-    for (int i = 0; i < db.n; i++)
-        if (db_split(db.line[i], copy, f) >= 3 && strcmp(f[0], "user") == 0)
-            allowed |= strcmp(f[1], user) == 0 && strcmp(f[2], password) == 0;
-    if (!allowed) {
+    if (!db_user(&db, user, password, copy, f)) {
         fprintf(stderr, "the user %s may not query the database\n", user);
         return 1;
     }
