@@ -21,6 +21,8 @@ namespace com.mivenia.core.Tests
         {
             Assert.Equal("1950-05-07", DatabaseTypeConverter.DBDate("07#5#1950"));
             Assert.Equal("05-07", DatabaseTypeConverter.DBDate("07#5"));
+            Assert.Equal("1950-05-07", DatabaseTypeConverter.DBDate("7#5#1950"));
+            Assert.Equal("05-07", DatabaseTypeConverter.DBDate("7#5"));
             Assert.Equal("1950", DatabaseTypeConverter.DBDate("1950"));
             Assert.Equal("", DatabaseTypeConverter.DBDate(null));
         }

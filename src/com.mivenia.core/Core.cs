@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics;
 using System.Globalization;
@@ -266,7 +267,8 @@ namespace com.mivenia.core
             {
                 try
                 {
-                    LoadLibraryEx(MiveniaCorePath, IntPtr.Zero, 8);
+                    if (LoadLibraryEx(MiveniaCorePath, IntPtr.Zero, 8) == IntPtr.Zero)
+                        throw new Win32Exception();
                     IsMiveniaIntegrated = true;
                 }
                 catch (Exception ex)
@@ -411,7 +413,8 @@ namespace com.mivenia.core
                 {
                     miveniaDLLPath = value;
 
-                    LoadLibraryEx(Core.MiveniaCorePath, IntPtr.Zero, 8);
+                    if (LoadLibraryEx(Core.MiveniaCorePath, IntPtr.Zero, 8) != IntPtr.Zero)
+                        IsMiveniaIntegrated = true;
                 }
             }
         }
@@ -1787,8 +1790,8 @@ namespace com.mivenia.core
 
                         if (File.Exists(miveniaEntryPath)) break;
 
-                        miveniaEntryPath = "";
                         logger.Info(ResourceStrings.Lookup(22286) + miveniaEntryPath);
+                        miveniaEntryPath = "";
                         break;
 
                     }
@@ -2499,12 +2502,15 @@ namespace com.mivenia.core
                 processStartInfo.Arguments = arguments;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
+                if (_miveniaQueryProcess != null) _miveniaQueryProcess.Dispose();
                 _miveniaQueryProcess = Process.Start(processStartInfo);
 
                 if (!_miveniaQueryProcess.WaitForExit(10000))
                 {
                     logger.WarnFormat(ResourceStrings.Lookup(20032));
                     _miveniaQueryProcess.Kill();
+                    LatestQuery = string.Empty;
+                    return false;
                 }
                 if (VBgetCountTMarked(ref countResults) == 0)
                 {
@@ -2582,12 +2588,14 @@ namespace com.mivenia.core
                 processStartInfo.Arguments = arguments;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
+                if (_miveniaQueryProcess != null) _miveniaQueryProcess.Dispose();
                 _miveniaQueryProcess = Process.Start(processStartInfo);
 
                 if (!_miveniaQueryProcess.WaitForExit(10000))
                 {
                     logger.WarnFormat(ResourceStrings.Lookup(19896));
                     _miveniaQueryProcess.Kill();
+                    return null;
                 }
 
                 var resultTable = new List<List<string>>();

@@ -421,8 +421,7 @@ namespace com.mivenia.core
                 var alt2 = string.Empty;
                 if (getIPTCCoords(imageId, ref latitude2, ref longitude2, ref alt2) == 0)
                 {
-                    if (!string.IsNullOrEmpty(latitude2) || !string.IsNullOrEmpty(longitude2) ||
-                        !string.IsNullOrEmpty(alt2))
+                    if (!string.IsNullOrEmpty(latitude2) && !string.IsNullOrEmpty(longitude2))
                     {
                         var cord3 = new GeoCoordinate
                                         {

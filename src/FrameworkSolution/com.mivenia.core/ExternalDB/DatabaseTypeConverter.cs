@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using com.mivenia.framework.common.logging;
 
 namespace com.mivenia.core
@@ -30,6 +31,7 @@ namespace com.mivenia.core
                         var day = split[0].Replace('#', ' ').Trim();
                         var month = split[1].Replace('#', ' ').Trim();
                         if (month.Length < 2) month = "0" + month;
+                        if (day.Length < 2) day = "0" + day;
                         result = month + "-" + day;
                         if (result.Length != 7) log.Error("Could not parse date: " + result);
                         break;
@@ -38,6 +40,7 @@ namespace com.mivenia.core
                         month = split[1].Replace('#', ' ').Trim();
                         var year = split[2].Replace('#', ' ').Trim();
                         if (month.Length < 2) month = "0" + month;
+                        if (day.Length < 2) day = "0" + day;
                         if (year.Length < 2) year = "0" + year;
                         result = year + "-" + month + "-" + day;
                         if (result.Length != 10) log.Error("Could not parse date: " + result);
@@ -61,7 +64,7 @@ namespace com.mivenia.core
                 var datetimeString =
                     dbRepresentationSplit[2] + "/" + dbRepresentationSplit[1] + "/" + dbRepresentationSplit[0] +
                     " " + dbRepresentation.Substring(11, 8);
-                if (!DateTime.TryParse(datetimeString, out date)) break;
+                if (!DateTime.TryParseExact(datetimeString, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) break;
                 return true;
             }
             return false;
@@ -75,10 +78,10 @@ namespace com.mivenia.core
                 if (string.IsNullOrEmpty(dbRepresentationDate)) break;
                 if (dbRepresentationDate.Length != 10) break;
                 if (dbRepresentationDate[2] != '.') break;
-                if (string.IsNullOrEmpty(dbRepresentationTime)) return DateTime.TryParse(dbRepresentationDate, out date);
+                if (string.IsNullOrEmpty(dbRepresentationTime)) return DateTime.TryParseExact(dbRepresentationDate, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
                 if (dbRepresentationTime.Length != 8) break;
-                if (dbRepresentationTime[2] != ':') break;
-                return DateTime.TryParse(dbRepresentationDate + " " + dbRepresentationTime.Replace('.', ':'), out date);
+                if (dbRepresentationTime[2] != ':' && dbRepresentationTime[2] != '.') break;
+                return DateTime.TryParseExact(dbRepresentationDate + " " + dbRepresentationTime.Replace('.', ':'), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
             }
             return false;
         }
