@@ -101,8 +101,8 @@ namespace com.mivenia.core
         private static extern int VBupdatePerson(string preName, string lastName, int sex, string birth, string death);
 
         [DllImport(MiveniaCoreDllName, EntryPoint = "insertPersonBeziehung", SetLastError = true)]
-        private static extern int VBinsertPersonBeziehung(string arg1, string arg2, string arg3, string arg4, string arg5, string arg6,
-            int arg7, int arg8, int arg9, int arg10, int arg11);
+        private static extern int VBinsertPersonBeziehung(string egoPreName, string egoLastName, string alterPreName, string alterLastName, string relationDescription, string roleKey,
+            int consanguine, int degree, int step, int half, int ex);
 
         [DllImport(MiveniaCoreDllName, EntryPoint = "insertPersonEreignis", SetLastError = true)]
         private static extern int VBinsertPersonEreignis(string preName, string lastName, string type, string location, string date, string note);
@@ -231,7 +231,7 @@ namespace com.mivenia.core
         private static Process _miveniaQueryProcess;
         private static string currentUser;
         private static string currentPassword;
-        private static string cliassicExchangeFilePath;
+        private static string classicExchangeFilePath;
         private static bool _isMiveniaIntegrated;
 
         public static event Func<int, string, bool> LocationMapCreatedStep;
@@ -364,23 +364,23 @@ namespace com.mivenia.core
                 if (VBgetPicdbVersion(ref version) == 0)
                 {
 
-                    string nummeric;
+                    string numeric;
                     if (version.StartsWith(ResourceStrings.Lookup(24112)))
                     {
-                        nummeric = version.Substring(9, 5).Trim();
+                        numeric = version.Substring(9, 5).Trim();
                     }
                     else if (version.StartsWith(ResourceStrings.Lookup(24521)))
                     {
-                        nummeric = version.Substring(13, 5).Trim();
+                        numeric = version.Substring(13, 5).Trim();
                     }
                     else
                     {
-                        nummeric = ResourceStrings.Lookup(24538);
+                        numeric = ResourceStrings.Lookup(24538);
                     }
 
-                    if (nummeric.Contains(ResourceStrings.Lookup(24540)))
+                    if (numeric.Contains(ResourceStrings.Lookup(24540)))
                     {
-                        var s = nummeric.Split('.');
+                        var s = numeric.Split('.');
                         if (Int32.TryParse(s[0], out major) &&
                             Int32.TryParse(s[1], out minor))
                         {
@@ -965,7 +965,7 @@ namespace com.mivenia.core
         {
             using (logging.LogManager.GetTracer(logger))
             {
-                return CallRenameFuntion(DescriptionEntity.Keywords, currentKeyword, newKeyword);
+                return CallRenameFunction(DescriptionEntity.Keywords, currentKeyword, newKeyword);
             }
         }
 
@@ -979,7 +979,7 @@ namespace com.mivenia.core
         {
             using (logging.LogManager.GetTracer(logger))
             {
-                return CallRenameFuntion(DescriptionEntity.LocationNames, currentLocationName, newLocationName);
+                return CallRenameFunction(DescriptionEntity.LocationNames, currentLocationName, newLocationName);
             }
         }
 
@@ -993,7 +993,7 @@ namespace com.mivenia.core
         {
             using (logging.LogManager.GetTracer(logger))
             {
-                return CallRenameFuntion(DescriptionEntity.Categories, currentCategory, newCategory);
+                return CallRenameFunction(DescriptionEntity.Categories, currentCategory, newCategory);
             }
         }
 
@@ -1024,7 +1024,7 @@ namespace com.mivenia.core
                     return false;
                 }
 
-                return CallRenameFuntion(DescriptionEntity.Persons, currentPerson, newPerson);
+                return CallRenameFunction(DescriptionEntity.Persons, currentPerson, newPerson);
             }
         }
 
@@ -2153,7 +2153,7 @@ namespace com.mivenia.core
         /// <param name="oldName">The old name</param>
         /// <param name="newName">The new name</param>
         /// <returns>true if successfull, false otherwise</returns>
-        private static bool CallRenameFuntion(DescriptionEntity entity, string oldName, string newName)
+        private static bool CallRenameFunction(DescriptionEntity entity, string oldName, string newName)
         {
             var vbFunc = getVBrename(entity);
             var result = vbFunc(oldName, newName) == 0;
@@ -2351,15 +2351,15 @@ namespace com.mivenia.core
         /// <summary>
         /// Defines file name and location of file being used to get the classc exchange data from the picdb.dll
         /// </summary>
-        private static string CliassicExchangeFilePath
+        private static string ClassicExchangeFilePath
         {
             get
             {
-                if (String.IsNullOrEmpty(cliassicExchangeFilePath))
+                if (String.IsNullOrEmpty(classicExchangeFilePath))
                 {
-                    cliassicExchangeFilePath = Path.Combine(Io.ApplicationPath, ResourceStrings.Lookup(20702));
+                    classicExchangeFilePath = Path.Combine(Io.ApplicationPath, ResourceStrings.Lookup(20702));
                 }
-                return cliassicExchangeFilePath;
+                return classicExchangeFilePath;
             }
         }
 
@@ -2375,7 +2375,7 @@ namespace com.mivenia.core
                 {
                     try
                     {
-                        File.WriteAllText(CliassicExchangeFilePath, ResourceStrings.Lookup(20713) + LatestQuery);
+                        File.WriteAllText(ClassicExchangeFilePath, ResourceStrings.Lookup(20713) + LatestQuery);
                         return true;
                     }
                     catch (Exception ex)
@@ -2401,7 +2401,7 @@ namespace com.mivenia.core
                 {
                     try
                     {
-                        File.WriteAllText(CliassicExchangeFilePath, ResourceStrings.Lookup(20626) + id.ToString(CultureInfo.InvariantCulture));
+                        File.WriteAllText(ClassicExchangeFilePath, ResourceStrings.Lookup(20626) + id.ToString(CultureInfo.InvariantCulture));
                         return true;
                     }
                     catch (Exception ex)
@@ -2422,7 +2422,7 @@ namespace com.mivenia.core
         {
             get
             {
-                return IsMiveniaIntegrated && !string.IsNullOrEmpty(LatestQuery) && !File.Exists(CliassicExchangeFilePath);
+                return IsMiveniaIntegrated && !string.IsNullOrEmpty(LatestQuery) && !File.Exists(ClassicExchangeFilePath);
             }
         }
 
@@ -2434,7 +2434,7 @@ namespace com.mivenia.core
         {
             get
             {
-                return IsMiveniaIntegrated ? !File.Exists(CliassicExchangeFilePath) : false;
+                return IsMiveniaIntegrated ? !File.Exists(ClassicExchangeFilePath) : false;
             }
         }
 
@@ -2673,7 +2673,7 @@ namespace com.mivenia.core
         {
             using (logging.LogManager.GetTracer(logger))
             {
-                var locatesImages = new List<LocatedImage>();
+                var locatedImages = new List<LocatedImage>();
 
                 var success = ExecuteQuery(out countResult, query, parameters);
                 if (!success)
@@ -2681,14 +2681,14 @@ namespace com.mivenia.core
                     countResult = 0;
                     logger.Info(ResourceStrings.Lookup(19757));
 
-                    return locatesImages;
+                    return locatedImages;
                 }
 
                 logger.InfoFormat(ResourceStrings.Lookup(19832), countResult);
 
                 if (getCountOnly)
                 {
-                    return locatesImages;
+                    return locatedImages;
                 }
 
                 string imageFileName = "";
@@ -2753,10 +2753,10 @@ namespace com.mivenia.core
                         locatedImage.AddPersonName(person.PreName, person.LastName);
                     }
 
-                    locatesImages.Add(locatedImage);
+                    locatedImages.Add(locatedImage);
                 }
 
-                return locatesImages;
+                return locatedImages;
             }
         }
 
@@ -2889,11 +2889,11 @@ namespace com.mivenia.core
         /// <summary>
         /// Defines function call types for the list functions from the dll
         /// </summary>
-        /// <param name="p1">The result list</param>
-        /// <param name="p2">The filter or parent entry</param>
+        /// <param name="result">The result list</param>
+        /// <param name="filter">The filter or parent entry</param>
         /// <returns></returns>
-        private delegate int ListfunktionsDelegate(ref string p1, string p2);
-        private delegate int RenamefunktionsDelegate(string p1, string p2);
+        private delegate int ListfunktionsDelegate(ref string result, string filter);
+        private delegate int RenamefunktionsDelegate(string oldName, string newName);
 
         #endregion
     }

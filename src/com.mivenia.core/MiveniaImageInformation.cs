@@ -87,7 +87,7 @@ namespace com.mivenia.core
         private string fileName;
         private readonly string cacheFolder;
         private uint imageId;
-        private readonly GeoCoordinate geolPost;
+        private readonly GeoCoordinate bestGeoCoordinateLocations;
         private string fileNameWithoutExtension;
         private string fileExtension;
         private string thumbnailFilename;
@@ -99,7 +99,7 @@ namespace com.mivenia.core
         private MiveniaPersonName artist;
         private string artTitle;
         private DateTime? creationdate;
-        private DateTime? arrtDate;
+        private DateTime? artDate;
         private DateTime insertedDate;
         private bool isColoured;
         private bool isMarked;
@@ -187,16 +187,16 @@ namespace com.mivenia.core
                                         };
                         if (BestGeoCoordinateLocations == null)
                         {
-                            geolPost = cord1;
+                            bestGeoCoordinateLocations = cord1;
                             minimalDistance = cord2.DistanceInMeter(cord3);
                         }
                         else
                         {
-                            var distnce = cord2.DistanceInMeter(cord3);
-                            if (distnce < minimalDistance)
+                            var distance = cord2.DistanceInMeter(cord3);
+                            if (distance < minimalDistance)
                             {
-                                geolPost = cord1;
-                                minimalDistance = distnce;
+                                bestGeoCoordinateLocations = cord1;
+                                minimalDistance = distance;
                             }
                         }
                     }
@@ -597,7 +597,7 @@ namespace com.mivenia.core
         /// <summary>
         /// Date of publishing or display.
         /// </summary>
-        public DateTime? ArtDate { get { return arrtDate; } private set { arrtDate = value; } }
+        public DateTime? ArtDate { get { return artDate; } private set { artDate = value; } }
 
         /// <summary>
         /// Date of being added to the database.
@@ -789,7 +789,7 @@ namespace com.mivenia.core
         {
             get
             {
-                return geolPost;
+                return bestGeoCoordinateLocations;
             }
         }
     }

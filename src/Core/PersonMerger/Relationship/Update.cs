@@ -14,12 +14,12 @@ namespace com.mivenia.core.relationship
         #region ctor
         public Update
             (Person personOfReferenz,
-            List<IPerson> newRelationsdPersonList,
+            List<IPerson> newRelatedPersonList,
             InsertAction insertAction
             )
         {
             this.personOfReferenz = personOfReferenz;
-            this.newRelationsdPersonList = newRelationsdPersonList;
+            this.newRelatedPersonList = newRelatedPersonList;
 
             this.insertFunc = insertAction;
         }
@@ -27,7 +27,7 @@ namespace com.mivenia.core.relationship
 
         #region attr
         readonly Person personOfReferenz;
-        readonly List<IPerson> newRelationsdPersonList;
+        readonly List<IPerson> newRelatedPersonList;
         readonly InsertAction insertFunc;
 
         public delegate Int32 InsertAction(string ego_fn, string ego_ln, string alter_fn, string alter_ln, string relationBezeichnung,
@@ -39,7 +39,7 @@ namespace com.mivenia.core.relationship
 
         public bool ValidateRelationships()
         {
-            foreach (Relationship relation in (personOfReferenz.Relationships.Where(r => this.newRelationsdPersonList.Contains(r.Relative))))
+            foreach (Relationship relation in (personOfReferenz.Relationships.Where(r => this.newRelatedPersonList.Contains(r.Relative))))
             {
                 if (insertFunc(personOfReferenz.Rufname, personOfReferenz.Nachname, relation.Relative.Rufname, relation.Relative.Nachname, relation.RelationDescription.Short, relation.Role.Key,
                                relation.RelationDescription.Consanguine ? 1 : 0, relation.Role.Degree, relation.Role.Step ? 1 : 0, relation.Role.Half ? 1 : 0, relation.Role.Ex ? 1 : 0) != 0)
@@ -49,7 +49,7 @@ namespace com.mivenia.core.relationship
                 }
             }
 
-            foreach (Relationship relation in (from r in newRelationsdPersonList.SelectMany(p => p.Relationships) where r.Relative == personOfReferenz select r))
+            foreach (Relationship relation in (from r in newRelatedPersonList.SelectMany(p => p.Relationships) where r.Relative == personOfReferenz select r))
             {
                 if (insertFunc(relation.Ego.Rufname, relation.Ego.Nachname, personOfReferenz.Rufname, personOfReferenz.Nachname, relation.RelationDescription.Short, relation.Role.Key, relation.RelationDescription.Consanguine ? 1 : 0, relation.Role.Degree, relation.Role.Step ? 1 : 0, relation.Role.Half ? 1 : 0, relation.Role.Ex ? 1 : 0) != 0)
                 {
@@ -63,7 +63,7 @@ namespace com.mivenia.core.relationship
 
         public bool ValidateMutualRelations()
         {
-            foreach (Person p in personOfReferenz.Freunde.Intersect<IPerson>(newRelationsdPersonList).OfType<Person>())
+            foreach (Person p in personOfReferenz.Freunde.Intersect<IPerson>(newRelatedPersonList).OfType<Person>())
             {
                 RelationDescription rd = personOfReferenz.DescribRelationToPerson(p);
                 if (insertFunc(personOfReferenz.Rufname, personOfReferenz.Nachname, p.Rufname, p.Nachname, rd != null ? rd.Short : string.Empty, "Freund", 0, 1, 0, 0, 0) != 0)
