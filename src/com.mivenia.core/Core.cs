@@ -2156,8 +2156,7 @@ namespace com.mivenia.core
         private static bool CallRenameFunction(DescriptionEntity entity, string oldName, string newName)
         {
             var vbFunc = getVBrename(entity);
-            var result = vbFunc(oldName, newName) == 0;
-            return result;
+            return vbFunc(oldName, newName) == 0;
         }
 
         /// <summary>

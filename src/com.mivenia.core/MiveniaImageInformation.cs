@@ -437,7 +437,7 @@ namespace com.mivenia.core
             {
                 if (tracer != null)
                 {
-                    ((IDisposable)tracer).Dispose();
+                    tracer.Dispose();
                 }
             }
         }
@@ -483,7 +483,7 @@ namespace com.mivenia.core
         /// <summary>
         /// Size of the image file
         /// </summary>
-        public uint FileSize { get { return (fileSize); } private set { fileSize = value; } }
+        public uint FileSize { get { return fileSize; } private set { fileSize = value; } }
 
         /// <summary>
         /// ID of the image in pixafes database
